@@ -1,0 +1,12 @@
+using TALDAREN.Framework.Authorization.Enums;
+
+namespace TALDAREN.Framework.Authorization.Models.DTOs;
+
+/// <summary>
+/// A response checks itself against a checklist of expected values and maps the outcome to an
+/// AuthorizeResult.
+/// </summary>
+public interface ICheckable<T>
+{
+    (AuthorizeResult code, string msg) Check(T checklist);
+}
