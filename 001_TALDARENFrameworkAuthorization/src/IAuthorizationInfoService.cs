@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using TALDAREN.Framework.Authorization.Enums;
-using WELDEREX.Authorization.Models;
+using SYC.Authorization.Models;
 using System.Net;
 
 namespace TALDAREN.Framework.Authorization;

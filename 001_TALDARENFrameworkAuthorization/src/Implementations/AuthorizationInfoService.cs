@@ -2,8 +2,6 @@ using TALDAREN.Framework.Authorization.Enums;
 using TALDAREN.Framework.Authorization.Models;
 using TALDAREN.Framework.Authorization.Validators;
 using DeviceId;
-using DeviceId.Windows;
-using DeviceId.Windows.Wmi;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using SYC.Authorization;
@@ -314,7 +312,7 @@ namespace TALDAREN.Framework.Authorization.Implementations
         /// <param name="customLicense">将会从指定授权许可证文件夹中自动查找对应机器码的许可证（不同的许可证文件夹对应不同的Product），若指定了Product，则查找唯一的许可证文件</param>
         /// <param name="force">强制重新加载许可证文件</param>
         /// <returns></returns>
-        public (bool result, string? message) Authorize(LocalLicense? customLicense = null, bool force = false)
+        public (bool success, string errorMsg) Authorize(LocalLicense? customLicense = null, bool force = false)
         {
             // Reset runs again below for every successful or default load. This early call also
             // applies when a failed custom licence would otherwise keep the old state and timers.
@@ -513,7 +511,7 @@ namespace TALDAREN.Framework.Authorization.Implementations
                     return (
                         true, default,
                         dogStatus ? AuthorizationStatus.PendingUpdated : AuthorizationStatus.Ineffective,
-                        dogStatus ? IneffectiveType.None : IneffectiveType.DongleNotFound,
+                        dogStatus ? IneffectiveType.None : IneffectiveType.DongleFailure,
                         license.AuthorizationType,
                         default,
                         new CMSv2LicenseInfo
@@ -688,7 +686,7 @@ namespace TALDAREN.Framework.Authorization.Implementations
 
                         //==已过期重置授权服务，使用免费授权模式
                         Status = AuthorizationStatus.Ineffective;
-                        IneffectiveType = isDogStatus ? IneffectiveType.DongleMismatch : IneffectiveType.DongleNotFound;
+                        IneffectiveType = isDogStatus ? IneffectiveType.SnMismatch : IneffectiveType.DongleFailure;
                         ExecAuthorizeFailed(ref errors);
 
                         //==记录日志

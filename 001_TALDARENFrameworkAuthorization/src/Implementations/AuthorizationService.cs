@@ -35,7 +35,7 @@ namespace TALDAREN.Framework.Authorization.Implementations
         /// 获取数据收集信息。
         /// </summary>
         /// <returns>是否成功、消息与数据收集信息。</returns>
-        public async Task<(bool isOk, string msg, DataCollectInfoData data)> GetDataCollectInfoAsync()
+        public async Task<(bool success, string errorMsg, DataCollectInfoData? data)> GetDataCollectInfoAsync()
         {
             // The machine id is read outside the try, so an exception thrown while reading it
             // propagates to the caller instead of being turned into a (false, message) result.
@@ -68,7 +68,7 @@ namespace TALDAREN.Framework.Authorization.Implementations
         /// </summary>
         /// <param name="secretKey">密钥。</param>
         /// <returns>授权结果。</returns>
-        public async Task<(bool isOk, string)> AuthorizeBySecretKeyAsync(string secretKey)
+        public async Task<(bool success, string errorMsg)> AuthorizeBySecretKeyAsync(string secretKey)
         {
             bool isPost = false;
             string sn = MachineId.Value();
@@ -77,7 +77,7 @@ namespace TALDAREN.Framework.Authorization.Implementations
             {
                 // A new licence can only be applied from the NoAuthorization state. An existing
                 // licence has to be released or updated first.
-                if (_authorizationInfoService.Status != AuthorizationStatus.NoAuthorization)
+                if (_authorizationInfoService.Status != AuthorizationStatus.Inactive)
                 {
                     return (false, _languageManager.Root["TaldarenV2Authorization:AuthRepeat"]);
                 }
@@ -160,7 +160,7 @@ namespace TALDAREN.Framework.Authorization.Implementations
         {
             try
             {
-                if (_authorizationInfoService.Status != AuthorizationStatus.NoAuthorization)
+                if (_authorizationInfoService.Status != AuthorizationStatus.Inactive)
                 {
                     return (false, _languageManager.Root["TaldarenV2Authorization:AuthRepeat"]);
                 }
@@ -189,7 +189,7 @@ namespace TALDAREN.Framework.Authorization.Implementations
         {
             try
             {
-                if (_authorizationInfoService.Status != AuthorizationStatus.NoAuthorization)
+                if (_authorizationInfoService.Status != AuthorizationStatus.Inactive)
                 {
                     return (false, _languageManager.Root["TaldarenV2Authorization:AuthRepeat"]);
                 }
@@ -443,13 +443,13 @@ namespace TALDAREN.Framework.Authorization.Implementations
             }, false);
 
 
-            if (status.isOk)
+            if (status.success)
             {
                 // 授权成功，写入本地文件
                 WriteToLocalLicense(licenseContent, authorizationType, secretKey, dongleSn);
                 // On success the message from the authorization step is replaced by the localized
                 // success text. On failure its own message is kept.
-                status.msg = _languageManager.Root["TaldarenV2Authorization:AuthSucceed"];
+                status.errorMsg = _languageManager.Root["TaldarenV2Authorization:AuthSucceed"];
             }
 
             return status;

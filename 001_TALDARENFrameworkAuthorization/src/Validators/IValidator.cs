@@ -1,5 +1,5 @@
 using TALDAREN.Framework.Authorization.Enums;
-using WELDEREX.Authorization.Models;
+using SYC.Authorization.Models;
 
 namespace TALDAREN.Framework.Authorization.Validators;
 

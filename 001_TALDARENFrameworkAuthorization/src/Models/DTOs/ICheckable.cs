@@ -8,5 +8,5 @@ namespace TALDAREN.Framework.Authorization.Models.DTOs;
 /// </summary>
 public interface ICheckable<T>
 {
-    (AuthorizeResult code, string msg) Check(T checklist);
+    (AuthorizeResult Result, string Msg) Check(T checklist);
 }

@@ -37,7 +37,7 @@ namespace TALDAREN.Framework.Authorization.Models.DTOs
         /// Checks the response and returns a tuple containing the result and message.
         /// </summary>
         /// <returns>A tuple containing the result and message.</returns>
-        public (AuthorizeResult, string) Check()
+        public (AuthorizeResult Result, string Msg) Check()
         {
             // Codes other than 0, 110000 and 110001 fall to Error. For failures the error message
             // is preferred and Msg is used only when ErrorMsg is null; an empty ErrorMsg is still
@@ -76,7 +76,7 @@ namespace TALDAREN.Framework.Authorization.Models.DTOs
         /// Not supported on this type; use <see cref="Check(V)"/> instead.
         /// </summary>
         [Obsolete("Generic class must use Check(V checklist) method instead", true)]
-        new public (AuthorizeResult, string) Check()
+        new public (AuthorizeResult Result, string Msg) Check()
         {
             // Marked obsolete as an error, so calls through this type do not compile. A call
             // through a base-class reference still reaches the base Check, since new hides rather
@@ -89,7 +89,7 @@ namespace TALDAREN.Framework.Authorization.Models.DTOs
         /// </summary>
         /// <param name="checklist">The checklist data contained in which it is used to check the response.</param>
         /// <returns>A tuple containing the result and message.</returns>
-        public (AuthorizeResult, string) Check(V checklist)
+        public (AuthorizeResult Result, string Msg) Check(V checklist)
         {
             var responseCheck = base.Check();
 
