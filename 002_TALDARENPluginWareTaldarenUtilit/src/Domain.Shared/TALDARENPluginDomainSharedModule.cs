@@ -1,0 +1,7 @@
+using Volo.Abp.Modularity;
+
+namespace TALDAREN.Plugin.WareTaldarenUtilityApi.Domain.Shared;
+
+public class TALDARENPluginDomainSharedModule : AbpModule
+{
+}
