@@ -75,7 +75,7 @@ namespace TALDAREN.Framework.Authorization.Implementations
 
             try
             {
-                // A new licence can only be applied from the NoAuthorization state. An existing
+                // A new licence can only be applied from the Inactive state. An existing
                 // licence has to be released or updated first.
                 if (_authorizationInfoService.Status != AuthorizationStatus.Inactive)
                 {

@@ -4,9 +4,9 @@ using TALDAREN.Framework.Authorization.Enums;
 namespace TALDAREN.Framework.Authorization.Models.DTOs
 {
     /// <summary>
-    /// 密钥授权数据：the licence code, the grant's business id, and the key and serial number the centre echoes.
+    /// 授权数据：the licence code, the grant's business id, and the key and serial number the centre echoes.
     /// </summary>
-    public class SecretKeyLicenseData : ICheckable<SecretKeyLicenseDataChecklist>
+    public abstract class LicenseData
     {
         [JsonPropertyName("licenseCode")]
         public string? LicenseCode { get; set; }
@@ -19,7 +19,13 @@ namespace TALDAREN.Framework.Authorization.Models.DTOs
 
         [JsonPropertyName("serialNumber")]
         public string? SerialNumber { get; set; }
+    }
 
+    /// <summary>
+    /// 密钥授权数据
+    /// </summary>
+    public class SecretKeyLicenseData : LicenseData, ICheckable<SecretKeyLicenseDataChecklist>
+    {
         public (AuthorizeResult Result, string Msg) Check(SecretKeyLicenseDataChecklist checklist)
         {
             if (Key != checklist.secretKey)
@@ -33,22 +39,10 @@ namespace TALDAREN.Framework.Authorization.Models.DTOs
     }
 
     /// <summary>
-    /// 加密狗授权数据：the licence code, the grant's business id, and the dongle serial number the centre echoes as key.
+    /// 加密狗授权数据：the centre echoes the dongle serial number as key.
     /// </summary>
-    public class DongleLicenseData : ICheckable<DongleLicenseDataChecklist>
+    public class DongleLicenseData : LicenseData, ICheckable<DongleLicenseDataChecklist>
     {
-        [JsonPropertyName("licenseCode")]
-        public string? LicenseCode { get; set; }
-
-        [JsonPropertyName("bizId")]
-        public string? BizId { get; set; }
-
-        [JsonPropertyName("key")]
-        public string? Key { get; set; }
-
-        [JsonPropertyName("serialNumber")]
-        public string? SerialNumber { get; set; }
-
         public (AuthorizeResult Result, string Msg) Check(DongleLicenseDataChecklist checklist)
         {
             if (Key != checklist.dongleSn)
