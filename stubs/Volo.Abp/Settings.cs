@@ -20,9 +20,9 @@ public class SettingDefinition
 
     public string Name { get; }
 
-    public string? DefaultValue { get; set; }
+    public string? DefaultValue { get; }
 
-    public LocalizableString? DisplayName { get; set; }
+    public LocalizableString? DisplayName { get; }
 }
 
 public interface ISettingDefinitionContext
@@ -43,8 +43,6 @@ public abstract class SettingDefinitionProvider : ISettingDefinitionProvider, IT
 public interface ISettingDefinitionManager
 {
     SettingDefinition? GetOrNull(string name);
-
-    IReadOnlyList<SettingDefinition> GetAll();
 }
 
 /// <summary>
@@ -67,6 +65,4 @@ public class SettingDefinitionManager : ISettingDefinitionManager, ISettingDefin
     }
 
     public SettingDefinition? GetOrNull(string name) => _definitions.GetValueOrDefault(name);
-
-    public IReadOnlyList<SettingDefinition> GetAll() => _definitions.Values.ToList();
 }

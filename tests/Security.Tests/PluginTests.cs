@@ -67,6 +67,20 @@ public sealed class PluginTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task Migration_adds_the_plugin_tables_to_a_database_that_holds_only_other_tables()
+    {
+        var database = Get<TALDARENPluginDbContext>().Database;
+        await database.ExecuteSqlRawAsync("DROP TABLE SCMSSamples; CREATE TABLE HostThings(Id INTEGER PRIMARY KEY); INSERT INTO HostThings VALUES (7)");
+
+        await Get<TALDARENPluginDbMigrationService>().MigrateAsync();
+        await SeedTestData();
+        await Get<TALDARENPluginDbMigrationService>().MigrateAsync();
+
+        Assert.Equal(80, await Samples.GetCountAsync());
+        Assert.Equal(7, await database.SqlQueryRaw<long>("SELECT Id AS Value FROM HostThings").SingleAsync());
+    }
+
+    [Fact]
     public void Plugin_state_setting_defaults_to_1_with_a_localizable_display_name()
     {
         var setting = Get<ISettingDefinitionManager>().GetOrNull("SCMS.AppSettings.WareTaldarenUtilityApi.PluginState")!;

@@ -1,11 +1,16 @@
+using System.Data.Common;
 using System.Threading.Tasks;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Storage;
 using TALDAREN.Plugin.WareTaldarenUtilityApi.Domain.Data;
 using Volo.Abp.DependencyInjection;
 
 namespace TALDAREN.Plugin.WareTaldarenUtilityApi.EntityFrameworkCore;
 
 /// <summary>
-/// Creates the plug-in's schema in the database of its DbContext when it does not exist yet.
+/// Creates the plug-in's database when it does not exist, and the plug-in's tables when the database lacks them,
+/// also beside the host's own tables; tables that exist are left as they are.
 /// </summary>
 public class EfCoreCMSPluginDbSchemaMigrator : ICMSPluginDbSchemaMigrator, ITransientDependency
 {
@@ -16,8 +21,19 @@ public class EfCoreCMSPluginDbSchemaMigrator : ICMSPluginDbSchemaMigrator, ITran
         _dbContext = dbContext;
     }
 
-    public Task MigrateAsync()
+    public async Task MigrateAsync()
     {
-        return _dbContext.Database.EnsureCreatedAsync();
+        var creator = _dbContext.GetService<IRelationalDatabaseCreator>();
+        if (!await creator.ExistsAsync())
+            await creator.CreateAsync();
+
+        try
+        {
+            await _dbContext.Samples.AnyAsync();
+        }
+        catch (DbException)
+        {
+            await creator.CreateTablesAsync();
+        }
     }
 }
