@@ -60,6 +60,16 @@ public class RepositoryTests : IDisposable
     }
 
     [Fact]
+    public void Repository_keeps_the_shared_contexts_command_timeout_until_one_is_set()
+    {
+        using var db = new ItemDbContext(new DbContextOptionsBuilder().UseSqlite(_connection, o => o.CommandTimeout(60)).Options);
+        var repository = new ItemRepository(db);
+        Assert.Equal(60, db.Database.GetCommandTimeout());
+        repository.SetCommandTimeout(5);
+        Assert.Equal(5, db.Database.GetCommandTimeout());
+    }
+
+    [Fact]
     public async Task Time_repository_stamps_create_and_update_time()
     {
         var before = DateTime.Now;

@@ -24,9 +24,6 @@ namespace TALDAREN.Framework.Repository.EF
 		public RepositoryBase(DbContext dbContext)
 		{
 			DbContext = dbContext;
-			// Sets a 2-second command timeout on the shared context, which also affects other
-			// users of the same DbContext; call SetCommandTimeout to raise it for slow queries.
-			this.SetCommandTimeout(2);
 		}
 		/// <summary>
 		/// 设置数据命令的超时时间
