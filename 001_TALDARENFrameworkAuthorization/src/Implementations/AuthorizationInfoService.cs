@@ -22,11 +22,6 @@ namespace TALDAREN.Framework.Authorization.Implementations
     /// </summary>
     public sealed class AuthorizationInfoService : IAuthorizationInfoService
     {
-        /// <summary>
-        /// Every timer below is armed with a period of uint.MaxValue - 1 milliseconds. That is the
-        /// largest interval a Timer accepts, so in effect each one fires once, and its callback
-        /// re-arms it with Change or replaces it.
-        /// </summary>
         private readonly ILogger<AuthorizationInfoService> _logger;
         private readonly IServiceScopeFactory _serviceScopeFactory;
         private readonly Ao.Lang.Runtime.LanguageManager _languageManager;
@@ -38,6 +33,11 @@ namespace TALDAREN.Framework.Authorization.Implementations
 
         private ConcurrentDictionary<IPAddress, VisitInfo> _visitors;
         private ConcurrentDictionary<string, DateTime> _trials;
+        /// <summary>
+        /// The expiry and trial timers are armed with a period of uint.MaxValue - 1 milliseconds, the
+        /// largest interval a Timer accepts, so in effect each fires once, and its callback re-arms
+        /// it with Change or replaces it. The dongle timer repeats every DogCheckInterval.
+        /// </summary>
         private Timer? _expireMonitor;
         private Timer? _trialMonitor;
         private Timer? _dogMonitor;

@@ -146,7 +146,7 @@ namespace TALDAREN.Framework.Authorization.Implementations
                 // file and clearing the in-memory licence, so a partly applied licence is never
                 // left active.
                 RevokeFromLocalLicense();
-                _authorizationInfoService.Authorize((LocalLicense?)null, true);
+                _authorizationInfoService.Authorize(null, true);
 
                 return (false, ex.Message);
             }
@@ -399,7 +399,7 @@ namespace TALDAREN.Framework.Authorization.Implementations
                         // Local state is cleared only after the server confirms the release. A
                         // failed server check leaves the licence active locally.
                         RevokeFromLocalLicense();
-                        _authorizationInfoService.Authorize((LocalLicense?)null, true);
+                        _authorizationInfoService.Authorize(null, true);
                         // The release is reported with an empty business id and code 0, and the
                         // report's outcome is ignored.
                         _ = await _slmGrantService.PostGrantResultAsync(string.Empty, 0, string.Empty, sn);
@@ -411,7 +411,7 @@ namespace TALDAREN.Framework.Authorization.Implementations
                     // contacting the server. Releasing when nothing is licensed still reports
                     // success.
                     RevokeFromLocalLicense();
-                    _authorizationInfoService.Authorize((LocalLicense?)null, true);
+                    _authorizationInfoService.Authorize(null, true);
                 }
 
                 return (true, _languageManager.Root["TaldarenV2Authorization:ReleaseAuthSucceed"]);
@@ -469,12 +469,12 @@ namespace TALDAREN.Framework.Authorization.Implementations
 
             // Failure results pass through unchanged. Success replaces the generic authorized text
             // with the update text.
-            if (!result.Item1)
+            if (!result.isOk)
             {
                 return result;
             }
 
-            return (result.Item1, _languageManager.Root["TaldarenV2Authorization:UpdateAuthSucceed"]);
+            return (result.isOk, _languageManager.Root["TaldarenV2Authorization:UpdateAuthSucceed"]);
         }
 
         /// <summary>

@@ -252,7 +252,7 @@ public sealed class SlmGrantService
             using var pingSender = new System.Net.NetworkInformation.Ping();
             // Only ICMP to the BaseAddress host is checked, not the HTTP port; the wait is up to
             // 10 seconds.
-            var pingReply = await pingSender.SendPingAsync(_httpClient.BaseAddress?.DnsSafeHost.ToString() ?? string.Empty, timeout: 10000);
+            var pingReply = await pingSender.SendPingAsync(_httpClient.BaseAddress?.DnsSafeHost ?? string.Empty, timeout: 10000);
             return pingReply.Status == System.Net.NetworkInformation.IPStatus.Success;
         }
         catch

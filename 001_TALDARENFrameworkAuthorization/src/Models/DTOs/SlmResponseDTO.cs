@@ -95,7 +95,7 @@ namespace TALDAREN.Framework.Authorization.Models.DTOs
 
             // The status code is checked before the data, so a non-zero code is reported as its
             // own result even when the payload carries data.
-            if (responseCheck.Item1 != AuthorizeResult.Success)
+            if (responseCheck.Result != AuthorizeResult.Success)
                 return responseCheck;
 
             // A success code with no data counts as an error, because there is nothing to check
