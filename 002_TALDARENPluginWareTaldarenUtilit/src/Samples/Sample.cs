@@ -64,12 +64,12 @@ namespace TALDAREN.Plugin.WareTaldarenUtilityApi.Domain.Samples
         /// The clone gets a new id, name and sort. Code and remark are copied, so clone and source
         /// share a code. IsDisabled is not copied.
         /// </summary>
-        public Sample Clone(Guid create, string name, int i)
+        public Sample Clone(Guid id, string name, int sort)
         {
-            return new Sample(create
+            return new Sample(id
                 , Code
                 , name
-                , i
+                , sort
                 , Remark);
         }
     }
